@@ -6,12 +6,12 @@ using System.Drawing;
 // settings dialog: resolution, client path, cache folder, windowed.
 internal class SettingsForm : Form
 {
-    private Cfg c;
+    private LauncherConfig c;
     private TextBox tExe, tCache;
     private ComboBox cbRes;
     private CheckBox chkWin;
 
-    public SettingsForm(Cfg cfg)
+    public SettingsForm(LauncherConfig cfg)
     {
         c = cfg;
         Text = "Settings - MU Legend: Eternal";
