@@ -466,8 +466,8 @@ internal class ApexLauncher : Form
     static string LocalPath(string rel)
     {
         string baseDir = Path.GetFullPath(string.IsNullOrEmpty(LauncherConfig.Dir) ? "." : LauncherConfig.Dir);
-        string full = Path.GetFullPath(Path.Combine(baseDir, rel.Replace('/', '\\')));
-        string prefix = baseDir.EndsWith("\\") ? baseDir : baseDir + "\\";
+        string full = Path.GetFullPath(Path.Combine(baseDir, rel.Replace('/', Path.DirectorySeparatorChar)));
+        string prefix = baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()) ? baseDir : baseDir + Path.DirectorySeparatorChar;
         return full.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) ? full : null;
     }
 
