@@ -45,11 +45,11 @@ internal class ApexLauncher : Form
         DoubleBuffered = true;
 
         string logoPath = Path.Combine(LauncherConfig.Dir, "logo.png");
-        try { if (File.Exists(logoPath)) Icon = Icon.FromHandle(((Bitmap)Image.FromFile(logoPath)).GetHicon()); }
+        try { if (File.Exists(logoPath)) using (var bmp = new Bitmap(logoPath)) { IntPtr hIcon = bmp.GetHicon(); Icon = (Icon)Icon.FromHandle(hIcon).Clone(); DestroyIcon(hIcon); } }
         catch { }
 
         var logo = new PictureBox { SizeMode = PictureBoxSizeMode.Zoom, Location = new Point(28, 18), Width = 150, Height = 150, BackColor = Color.Transparent };
-        try { if (File.Exists(logoPath)) logo.Image = Image.FromFile(logoPath); }
+        try { if (File.Exists(logoPath)) using (Image img = Image.FromFile(logoPath)) logo.Image = new Bitmap(img); }
         catch { }
         Controls.Add(logo);
 
@@ -381,7 +381,8 @@ internal class ApexLauncher : Form
                 completedCount++;
                 string rel = file[0];
                 int prog = (int)(100.0 * completedCount / todo.Count);
-                Ui(() => Set(Localization.Translate("downloading") + " " + rel + " (" + completedCount + "/" + todo.Count + ")", prog));
+                int current = completedCount;
+                Ui(() => Set(Localization.Translate("downloading") + " " + rel + " (" + current + "/" + todo.Count + ")", prog));
                 string local = LocalPath(rel);
                 if (local == null) continue;
                 Directory.CreateDirectory(Path.GetDirectoryName(local));
@@ -470,6 +471,9 @@ internal class ApexLauncher : Form
         string prefix = baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()) ? baseDir : baseDir + Path.DirectorySeparatorChar;
         return full.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) ? full : null;
     }
+
+    [System.Runtime.InteropServices.DllImport("user32.dll")]
+    static extern bool DestroyIcon(IntPtr hIcon);
 
     static string Sha256(string path)
     {
